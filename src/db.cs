@@ -41,9 +41,9 @@ namespace talverio
 				query = "SELECT * FROM [device ID] WHERE Protocol=" + protocol + " AND " + global.facp.TypeName + "Include = TRUE";
 
 				//Device model-specific filtering
-				if (mode == global.TOperatingMode.pc_mode_raw)
+				if (mode == global.TOperatingMode.basic_mode)
 				{
-					// Raw mode leaves out rows whose PCSpec is not 0.
+					// Basic mode leaves out rows whose PCSpec is not 0.
 					query = query + " AND PCSpec=0";
 				}
 
@@ -286,10 +286,14 @@ namespace talverio
 			dvLpDeviceNotPresent.RowFilter = "IsNull(InGrid, FALSE)=FALSE";
 			dvLpDeviceNotPresent.AllowNew = false;
 
+			// Mono's BindingSource clears the view's RowFilter when it takes the view, so each one
+			// is given the view's filter as well.
 			bsLpDevicePresent = new BindingSource();
 			bsLpDevicePresent.DataSource = dvLpDevicePresent;
+			bsLpDevicePresent.Filter = "IsNull(InGrid, FALSE)=TRUE";
 			bsLpDeviceNotPresent = new BindingSource();
 			bsLpDeviceNotPresent.DataSource = dvLpDeviceNotPresent;
+			bsLpDeviceNotPresent.Filter = "IsNull(InGrid, FALSE)=FALSE";
 
 			dsTALVERIO.Tables.Add(tblLpDevice);
 		}
@@ -305,7 +309,7 @@ namespace talverio
 			string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 			string folderName = "";
 			folderName = "\\Honeywell\\Loop and Battery Calculator";
-			string[] strDir = Directory.GetDirectories(folder, "*", SearchOption.TopDirectoryOnly);
+			string[] strDir = Directory.Exists(folder) ? Directory.GetDirectories(folder, "*", SearchOption.TopDirectoryOnly) : new string[0];
 			string[] allfiles = new string[0];
 
 			foreach (string dir in strDir)
@@ -526,7 +530,7 @@ namespace talverio
 		public static void AddDevice(byte loop_no, DataRowView device, byte qty)
 		{
 			string model_type;
-			if (global.operating_mode == global.TOperatingMode.pc_mode_raw)
+			if (global.operating_mode == global.TOperatingMode.basic_mode)
 			{
 				model_type = (string)device["Type"];
 			}
@@ -564,7 +568,7 @@ namespace talverio
 			device["InGrid"] = true;
 
 			// Translate!
-			if (global.operating_mode == global.TOperatingMode.pc_mode_raw)
+			if (global.operating_mode == global.TOperatingMode.basic_mode)
 			{
 				device["Name"] = (string)device["Type"];
 			}

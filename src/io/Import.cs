@@ -236,7 +236,7 @@ namespace talverio.io
                     }
 
                     if ((ats_OperatingMode == (@global.TOperatingMode.expert_mode).ToString()) &&
-                        (@global.operating_mode == (@global.TOperatingMode.normal_mode))
+                        (@global.operating_mode == (@global.TOperatingMode.basic_mode))
                         )
                     {
                         @global.operating_mode = @global.TOperatingMode.expert_mode;
@@ -439,14 +439,14 @@ namespace talverio.io
                             @global.SysIOSnd2AsAux = false;
                         }
                         @global.facp.Aux.UpdateDeviceQuantity(device_dbref, UInt16.Parse(unit_qty));
-                        @global.facp.Aux.UpdateDeviceIqCurrent(device_dbref, UInt16.Parse(unit_iq));
-                        @global.facp.Aux.UpdateDeviceIaCurrent(device_dbref, UInt16.Parse(unit_ia));
+                        @global.facp.Aux.UpdateDeviceIqCurrent(device_dbref, Single.Parse(unit_iq));
+                        @global.facp.Aux.UpdateDeviceIaCurrent(device_dbref, Single.Parse(unit_ia));
                     }
                     else
                     {
                         @global.facp.Onboard.UpdateDeviceQuantity(device_dbref, UInt16.Parse(unit_qty));
-                        @global.facp.Onboard.UpdateDeviceIqCurrent(device_dbref, UInt16.Parse(unit_iq));
-                        @global.facp.Onboard.UpdateDeviceIaCurrent(device_dbref, UInt16.Parse(unit_ia));
+                        @global.facp.Onboard.UpdateDeviceIqCurrent(device_dbref, Single.Parse(unit_iq));
+                        @global.facp.Onboard.UpdateDeviceIaCurrent(device_dbref, Single.Parse(unit_ia));
                     }
                 }
                 catch { import_ok = false; }

@@ -26,6 +26,7 @@ namespace talverio.logic
 			for (byte i=0; i < qty_of_loops; i++)
 			{
 				loop.Add(new TLoop((byte)(1 + i), loop_card, max_addr_devices, qty_leds, iled));
+				this[(byte)(1 + i)].LoopSplitter = new TLoop.TLoopSplitter(qty_loop_splitters, iLoopSplitter);
 			}
 			booster = new TLoopCardSupplyBooster(_iblimit, ref tbl_booster_efficiency);
 		}
@@ -249,7 +250,7 @@ namespace talverio.logic
 					case TLpProtocol.ssensor:
 						protocol_name = "System Sensor";
 						break;
-					case TLpProtocol.garlerel:
+					case TLpProtocol.mias:
 						protocol_name = "GARLEREL";
 						break;
 					case TLpProtocol.honeywell:

@@ -49,6 +49,8 @@ namespace talverio.logic
 			// do a deep copy of the loop card as is needed for each loop i.e. multiple
 			// loops of the same card not all referring to the same card object in memory
 			loops = new TLoopList(protocol, new TLoopCard(loop_card), qty_of_loops, qty_devices_per_loop, iblimit, qty_leds_per_loop, iled, ref tbl_bst_efficiency, qty_of_loop_splitter, loopSplitterCurrent); 
+			foreach (TLoop l in loops)
+				l.RemoteLED.Current = remoteLEDcurrent;
 			aux = new TDeviceList(100);
 			onboard_circuits = new TDeviceList(100);
 			type = _type;

@@ -13,4 +13,8 @@ namespace talverio.logic
 		apollo = 0x0000, hochiki = 0x0002, nittan  = 0x0003, ssensor = 0x0005, mias   = 0x0006, honeywell = 0x0008
 	};
 	public enum TCardType { type_AUX, type_SDR, type_OPTIONAL };
+	/// <summary>
+	/// The values are those of the Type column of the panel card table.
+	/// </summary>
+	public enum TOptCardType : byte { operational = 0x01 };
 }

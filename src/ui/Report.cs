@@ -4,11 +4,7 @@ using System.Collections;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Windows.Forms;
-using talverio.hw;
 using talverio.logic;
-using talverio.common;
-using talverio.utilities;
-using talverio.cats;
 
 namespace talverio.ui
 {
