@@ -518,7 +518,7 @@ namespace talverio.ui
 			this.dgvPresent.RowHeadersVisible = false;
 			this.dgvPresent.Size = new System.Drawing.Size(616, 150);
 			this.dgvPresent.TabIndex = 23;
-			this.dgvPresent.CellValidating += new System.Windows.Forms.DataGridViewCellValidatingEventHandler(this.dgvPresent_CellValidating);
+			this.dgvPresent.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.dgvPresent_DataError);
 			this.dgvPresent.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvPresent_CellValueChanged);
 			// 
 			// colPresentRemove
@@ -648,7 +648,6 @@ namespace talverio.ui
 			this.dgvCards.Size = new System.Drawing.Size(284, 204);
 			this.dgvCards.TabIndex = 2;
 			this.dgvCards.CellBeginEdit += new System.Windows.Forms.DataGridViewCellCancelEventHandler(this.dgvCards_CellBeginEdit);
-			this.dgvCards.CellValidating += new System.Windows.Forms.DataGridViewCellValidatingEventHandler(this.dgvCards_CellValidating);
 			this.dgvCards.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvCards_CellValueChanged);
 			// 
 			// colCardName
@@ -895,14 +894,17 @@ namespace talverio.ui
 			{
 				TDevice device = CardDevice(card);
 				if (device != null && device.Used)
-				{
-					if (!(bool)card["ManCurrent"])
-						card["Qty"] = device.Quantity.ToString();
-					card["Iqsum"] = device.Iq.ToString("F2");
-					card["Iasum"] = device.Ia.ToString("F2");
-				}
+					ShowCard(card, device);
 			}
 			global.ui_being_updated = false;
+		}
+
+		private static void ShowCard(DataRow card, TDevice device)
+		{
+			if (!(bool)card["ManCurrent"])
+				card["Qty"] = device.Quantity.ToString();
+			card["Iqsum"] = device.Iq.ToString("F2");
+			card["Iasum"] = device.Ia.ToString("F2");
 		}
 
 		private static TDevice CardDevice(DataRow card)
@@ -935,6 +937,10 @@ namespace talverio.ui
 				row.Row["Iqsum"] = device.Iq;
 				row.Row["Iasum"] = device.Ia;
 			}
+			// Mono's grids lose step with a filtered view when a row leaves it, so both are
+			// rebuilt from their views.
+			db.bsLpDevicePresent.ResetBindings(false);
+			db.bsLpDeviceNotPresent.ResetBindings(false);
 			global.ui_being_updated = false;
 			ctlSummary.RefreshResults();
 		}
@@ -1003,12 +1009,13 @@ namespace talverio.ui
 				Changed();
 		}
 
-		private void dgvPresent_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
+		/// <summary>
+		/// A quantity that is not a number is refused without a message and the cell keeps its value.
+		/// </summary>
+		private void dgvPresent_DataError(object sender, DataGridViewDataErrorEventArgs e)
 		{
-			byte qty;
-			// An empty or non-numeric quantity is refused and the cell keeps its value.
-			if (e.ColumnIndex == colPresentQty.Index && !byte.TryParse(Convert.ToString(e.FormattedValue), out qty))
-				dgvPresent.CancelEdit();
+			e.ThrowException = false;
+			dgvPresent.CancelEdit();
 		}
 
 		private void dgvPresent_CellValueChanged(object sender, DataGridViewCellEventArgs e)
@@ -1016,7 +1023,16 @@ namespace talverio.ui
 			if (global.ui_being_updated || e.RowIndex < 0 || e.ColumnIndex != colPresentQty.Index)
 				return;
 			DataRowView row = (DataRowView)dgvPresent.Rows[e.RowIndex].DataBoundItem;
-			CurrentLoop.UpdateDeviceQuantity((uint)(int)row["DXDBRef"], (ushort)row["Qty"]);
+			TDevice device = CurrentLoop.GetDevice((uint)(int)row["DXDBRef"]);
+			// A file holds a loop device's quantity as a byte, so a larger one puts the old one back.
+			if (!(row["Qty"] is ushort) || (ushort)row["Qty"] > byte.MaxValue)
+			{
+				global.ui_being_updated = true;
+				row["Qty"] = device.Quantity;
+				global.ui_being_updated = false;
+				return;
+			}
+			CurrentLoop.UpdateDeviceQuantity(device.DeviceID, (ushort)row["Qty"]);
 			Changed();
 		}
 
@@ -1029,23 +1045,10 @@ namespace talverio.ui
 			e.Cancel = ((e.ColumnIndex == colCardQty.Index) == (bool)card["ManCurrent"]);
 		}
 
-		private void dgvCards_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
-		{
-			if (e.RowIndex < 0 || !dgvCards.IsCurrentCellInEditMode)
-				return;
-			DataRowView card = (DataRowView)dgvCards.Rows[e.RowIndex].DataBoundItem;
-			string text = Convert.ToString(e.FormattedValue);
-			byte qty;
-			float current;
-			bool valid;
-			if (e.ColumnIndex == colCardQty.Index)
-				valid = byte.TryParse(text, out qty) && qty <= (byte)card["MaxQty"];
-			else
-				valid = float.TryParse(text, out current) && current >= 0;
-			if (!valid)
-				dgvCards.CancelEdit();
-		}
-
+		/// <summary>
+		/// Hands a typed quantity (up to MaxQty) or current on to the card's device, then shows what
+		/// the device holds, so a refused value is put back.
+		/// </summary>
 		private void dgvCards_CellValueChanged(object sender, DataGridViewCellEventArgs e)
 		{
 			if (global.ui_being_updated || e.RowIndex < 0)
@@ -1053,18 +1056,23 @@ namespace talverio.ui
 			DataRowView card = (DataRowView)dgvCards.Rows[e.RowIndex].DataBoundItem;
 			TDevice device = CardDevice(card.Row);
 			TDeviceList list = device.UseAsAux ? global.facp.Aux : global.facp.Onboard;
+			string text = Convert.ToString(card[dgvCards.Columns[e.ColumnIndex].DataPropertyName]);
+			byte qty;
+			float current;
+			if (e.ColumnIndex == colCardQty.Index)
+			{
+				if (byte.TryParse(text, out qty) && qty <= (byte)card["MaxQty"])
+					list.UpdateDeviceQuantity(device.DeviceID, qty);
+			}
+			else if (float.TryParse(text, out current) && current >= 0)
+			{
+				if (e.ColumnIndex == colCardIqsum.Index)
+					list.UpdateDeviceIqCurrent(device.DeviceID, current);
+				else
+					list.UpdateDeviceIaCurrent(device.DeviceID, current);
+			}
 			global.ui_being_updated = true;
-			if ((bool)card["ManCurrent"])
-			{
-				list.UpdateDeviceIqCurrent(device.DeviceID, float.Parse((string)card["Iqsum"]));
-				list.UpdateDeviceIaCurrent(device.DeviceID, float.Parse((string)card["Iasum"]));
-			}
-			else
-			{
-				list.UpdateDeviceQuantity(device.DeviceID, ushort.Parse((string)card["Qty"]));
-				card["Iqsum"] = device.Iq.ToString("F2");
-				card["Iasum"] = device.Ia.ToString("F2");
-			}
+			ShowCard(card.Row, device);
 			global.ui_being_updated = false;
 			Changed();
 		}
