@@ -30,6 +30,7 @@ namespace talverio.ui
 		{
 			// Required for Win Form Designer support
 			InitializeComponent();
+			ML.Tr(this);
 
 			Visible = false;
 		}
