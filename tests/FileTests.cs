@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using talverio;
 using talverio.io;
 using talverio.logic;
@@ -67,6 +68,22 @@ namespace talverio.Tests
 		}
 
 		[Fact]
+		public void EditMarksTheTitleAndSaveClearsIt()
+		{
+			TfrmMain frm = TestData.Main;
+			// The title goes on the first open form.
+			frm.Show();
+			TestData.NewCalculation("PNL-DXC1", "CARD-A-DXC", global.TOperatingMode.expert_mode);
+			frm.Controls.Find("txtTimeInQuiescent", true)[0].Text = "36";
+			Assert.EndsWith(" *]", frm.Text);
+
+			global.filename = TempFile(null);
+			((ToolStripMenuItem)frm.MainMenuStrip.Items["mnuFile"]).DropDownItems["mnuSave"].PerformClick();
+			Assert.EndsWith(Path.GetFileName(global.filename) + "]", frm.Text);
+			Assert.True(File.Exists(global.filename));
+		}
+
+		[Fact]
 		public void ZxCtFileNamesItsDevicesByZxReference()
 		{
 			string path = TempFile(
@@ -116,6 +133,8 @@ namespace talverio.Tests
 		[Fact]
 		public void TextsAreTranslatedForTheCurrentCulture()
 		{
+			// The database is loaded before the culture changes, whichever test runs first.
+			Assert.NotNull(TestData.Main);
 			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
 			try
 			{
