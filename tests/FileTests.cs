@@ -21,6 +21,20 @@ namespace talverio.Tests
 			return path;
 		}
 
+		static bool InCulture(string name, Func<bool> import)
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo(name);
+			try
+			{
+				return import();
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
 		[Fact]
 		public void SavedCalculationOpensWithTheSameValues()
 		{
@@ -46,7 +60,8 @@ namespace talverio.Tests
 			string path = TempFile(null);
 			Export.XMLFile(frm, path);
 			TestData.NewCalculation("PNL-ZX2", "CARD-A-ZX", global.TOperatingMode.expert_mode);
-			Assert.True(Import.XMLFile(frm, path));
+			// The file opens the same under a culture with a decimal comma.
+			Assert.True(InCulture("fr-FR", () => Import.XMLFile(frm, path)));
 
 			facp = global.facp;
 			Assert.Equal("DR-400 4 Loop", facp.Name);
@@ -86,8 +101,9 @@ namespace talverio.Tests
 		[Fact]
 		public void ZxCtFileNamesItsDevicesByZxReference()
 		{
+			// A file element without a version leaves the rest of the file to be read.
 			string path = TempFile(
-				"<talverio><file version=\"1\"/><panel><general>" +
+				"<talverio><file/><panel><general>" +
 				"<settings source=\"ZX-CT\" panel=\"1\" numofloops=\"2\" protocol=\"0\" timeq=\"24\" timea=\"30\"/>" +
 				"<loopdata><loop id=\"2\" remoteLED=\"1\"><device dbref=\"16486\" qty=\"7\"/></loop></loopdata>" +
 				"</general></panel></talverio>");
@@ -107,9 +123,40 @@ namespace talverio.Tests
 				"<loopdata><loop id=\"2\" fitted=\"True\"/></loopdata>" +
 				"<aux fitted=\"True\"><adevice dbref=\"1003\" qty=\"1\" iq=\"5\" ia=\"5\"/></aux>" +
 				"</general></panel></talverio>");
-			Assert.False(Import.XMLFile(TestData.Main, path));
+			// Version 1.3 reads as 1.3 under a culture with a decimal comma too, so ExtPsuFitted
+			// is read.
+			Assert.False(InCulture("fr-FR", () => Import.XMLFile(TestData.Main, path)));
 			Assert.True(global.IsExtPsuFitted);
 			Assert.Equal(0F, global.facp.Aux.GetDevice(1003).Iqsingle);
+		}
+
+		static string ZxFile(string application, string body)
+		{
+			return TempFile("<talverio><file version=\"1\"/>" + application + "<panel><general>" +
+				"<settings source=\"TALVERIO\" panel=\"1\" numofloops=\"2\" protocol=\"0\" timeq=\"24\" timea=\"30\"/>" +
+				body + "</general></panel></talverio>");
+		}
+
+		[Fact]
+		public void DamagedValuesAreSkippedOrFailTheImportWithoutThrowing()
+		{
+			// An application version that is no version, and an onboard device without a dbref,
+			// are passed over.
+			Assert.True(Import.XMLFile(TestData.Main, ZxFile("<Application version=\"2\"/>",
+				"<onboard fitted=\"True\"><odevice qty=\"1\" iq=\"1\" ia=\"1\"/></onboard><aux fitted=\"False\"/>")));
+			Assert.False(global.facp.Aux.Fitted);
+
+			// A remote LED count or a device quantity that does not fit fails the import.
+			Assert.False(Import.XMLFile(TestData.Main, ZxFile("", "<loopdata><loop id=\"1\" remoteLED=\"many\"/></loopdata>")));
+			Assert.False(Import.XMLFile(TestData.Main, ZxFile("", "<loopdata><loop id=\"1\"><device dbref=\"16386\" qty=\"300\"/></loop></loopdata>")));
+
+			// What a handler throws leaves the file closed.
+			string path = TempFile(
+				"<talverio><file version=\"1.3\"/><panel><general>" +
+				"<settings source=\"TALVERIO\" pbpcs=\"PNL-DXC1\" lbpcs=\"CARD-A-DXC\" timeq=\"24\" timea=\"30\" ExtPsuFitted=\"yes\"/>" +
+				"</general></panel></talverio>");
+			Assert.Throws<FormatException>(() => Import.XMLFile(TestData.Main, path));
+			File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 		}
 
 		[Fact]

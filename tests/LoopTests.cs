@@ -30,6 +30,11 @@ namespace talverio.Tests
 			loop.RemoveDevice(32770);
 			Assert.Equal(25U, loop.TotalDeviceQuantity);
 			Assert.Null(loop.GetDevice(32770));
+
+			// A cleared list starts its totals again.
+			loop.Clear();
+			Assert.Equal(0U, loop.TotalDeviceQuantity);
+			Assert.Equal(0F, loop.Ia);
 		}
 
 		[Fact]

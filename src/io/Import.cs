@@ -3,6 +3,7 @@ using System.Text;
 using System.IO;
 using System.Xml;
 using System.Data;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace talverio.io
@@ -22,17 +23,33 @@ namespace talverio.io
         {
             float file_version = 0;
 
-            // Reading stops at the first "file" element whose version parses to a non-zero value.
-            // A missing or unparsable version leaves 0, so the whole document is read and the
-            // caller gets 0, which the compatibility checks treat as "no version".
-            while ((file_version == 0) && tr.Read())
+            // Reading stops at the first "file" element. A missing or unparsable version leaves 0,
+            // which the compatibility checks treat as "no version". Files are written with a
+            // point; older ones carry the decimal separator of the culture that saved them.
+            while (tr.Read())
             {
-                if ((tr.NodeType == XmlNodeType.Element) && (tr.Name == "file")
-                                                         && (tr.HasAttributes))
-                    Single.TryParse(tr.GetAttribute("version"), out file_version);
+                if ((tr.NodeType == XmlNodeType.Element) && (tr.Name == "file"))
+                {
+                    string version = tr.GetAttribute("version");
+                    if (!Single.TryParse(version, NumberStyles.Float, CultureInfo.InvariantCulture, out file_version))
+                        Single.TryParse(version, NumberStyles.Float, CultureInfo.CurrentCulture, out file_version);
+                    break;
+                }
             }
 
             return (file_version);
+        }
+
+        /// <summary>
+        /// Numbers are written with a point; older files carry the decimal separator of the
+        /// culture that saved them. A value that neither reads throws FormatException.
+        /// </summary>
+        private static float ParseSingle(string value)
+        {
+            float result;
+            if (!Single.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+                result = Single.Parse(value, NumberStyles.Float, CultureInfo.CurrentCulture);
+            return result;
         }
 
         /// <summary>
@@ -143,11 +160,11 @@ namespace talverio.io
             int softwareMinorVersion = executingAssemblyVersion.Minor;
              
             // Only major and minor are compared, so a file from 2.5.9 opens in 2.5.0 but a file
-            // from 2.6 does not. A string that System.Version cannot parse throws here and is not
-            // caught.
-            if (!String.IsNullOrEmpty(app_version))
+            // from 2.6 does not. A string that System.Version cannot parse is skipped, as a
+            // missing one is.
+            System.Version xmlAppVersion;
+            if (!String.IsNullOrEmpty(app_version) && System.Version.TryParse(app_version, out xmlAppVersion))
             {
-                System.Version xmlAppVersion = new System.Version(app_version);
                 if (xmlAppVersion.Major > softwareMajorVersion || (xmlAppVersion.Major == softwareMajorVersion && xmlAppVersion.Minor > softwareMinorVersion))
                 {
                     MessageBox.Show(invalid_version, ui.ML.Tr("ERROR"),
@@ -289,7 +306,8 @@ namespace talverio.io
             bool import_ok = false;
 
             // A device read before any valid loop element has loop 0 and fails the import. A
-            // device not found in the database is skipped but still counts as success.
+            // device not found in the database is skipped but still counts as success; a quantity
+            // that does not fit a byte fails the import.
             if ((loop_no != 0) && (xdbref != null) && (xqty != null))
             {
                 DataRowView odevice;
@@ -305,16 +323,15 @@ namespace talverio.io
                     odevice = db.FindDeviceInfo(xdbref, "DXDBRef");
                 }
 
+                import_ok = true;
                 if (odevice != null)
                 {
                     try
                     {
                         db.AddDevice(loop_no, odevice, byte.Parse(xqty));
                     }
-                    catch { }
+                    catch { import_ok = false; }
                 }
-
-                import_ok = true;
             }
 
             return (import_ok);
@@ -349,11 +366,11 @@ namespace talverio.io
                         @global.facp.Loop[loop_no].Fitted = bool.Parse(loop_fitted);
                         @global.facp.Loop[loop_no].RelayIsolator.Quantity = byte.Parse(relai_qty);
                         @global.facp.Loop[loop_no].FETIsolator.Quantity = byte.Parse(feti_qty);
-                        @global.facp.Loop[loop_no].Cable.CrossSectionalArea = Single.Parse(cable_area);
-                        @global.facp.Loop[loop_no].Kse = Single.Parse(loop_dist);
+                        @global.facp.Loop[loop_no].Cable.CrossSectionalArea = ParseSingle(cable_area);
+                        @global.facp.Loop[loop_no].Kse = ParseSingle(loop_dist);
                         @global.facp.Loop[loop_no].LoopSplitter.Quantity = byte.Parse(loop_split);
                         @global.facp.Loop[loop_no].RemoteLED.Quantity = byte.Parse(remote_led_qty);
-                        @global.facp.Loop[loop_no].RemoteLED.Current = Single.Parse(remote_led_curr);
+                        @global.facp.Loop[loop_no].RemoteLED.Current = ParseSingle(remote_led_curr);
 
                         valid_loop_found = true;
                     }
@@ -361,9 +378,14 @@ namespace talverio.io
                 }
                 else if ((loop_fitted == null) && (remote_led_qty != null))
                 {
-                    @global.facp.Loop[loop_no].RemoteLED.Quantity = byte.Parse(remote_led_qty);
-                    
-                    valid_loop_found = true;
+                    // A value that does not parse rejects the loop, as above.
+                    try
+                    {
+                        @global.facp.Loop[loop_no].RemoteLED.Quantity = byte.Parse(remote_led_qty);
+
+                        valid_loop_found = true;
+                    }
+                    catch { }
                 }
                 else
                 {
@@ -409,12 +431,14 @@ namespace talverio.io
             string unit_ia = tr.GetAttribute("ia");
             bool import_ok = true;
 
-            // This lookup and the quantity parse run before the null check below, so a missing or
-            // non-numeric dbref or qty throws here and is not caught. SYSIO devices are turned on
-            // when any on-board device with a sub-address has a quantity of at least 1, whether
-            // the element is odevice or adevice.
-            logic.TDevice odevice = @global.facp.Onboard.GetDevice(UInt32.Parse(unit_dbref));
-            if ((odevice!=null) && (odevice.HasSubAddress) && Int32.Parse(unit_qty) >= 1)
+            // This lookup and the quantity check run before the null check below; a missing or
+            // non-numeric dbref or qty finds no device here. SYSIO devices are turned on when any
+            // on-board device with a sub-address has a quantity of at least 1, whether the
+            // element is odevice or adevice.
+            UInt32 onboard_dbref;
+            Int32 onboard_qty;
+            logic.TDevice odevice = UInt32.TryParse(unit_dbref, out onboard_dbref) ? @global.facp.Onboard.GetDevice(onboard_dbref) : null;
+            if ((odevice!=null) && (odevice.HasSubAddress) && Int32.TryParse(unit_qty, out onboard_qty) && onboard_qty >= 1)
             {
                 @global.enable_SYSIO_devices = true;
             }
@@ -439,14 +463,14 @@ namespace talverio.io
                             @global.SysIOSnd2AsAux = false;
                         }
                         @global.facp.Aux.UpdateDeviceQuantity(device_dbref, UInt16.Parse(unit_qty));
-                        @global.facp.Aux.UpdateDeviceIqCurrent(device_dbref, Single.Parse(unit_iq));
-                        @global.facp.Aux.UpdateDeviceIaCurrent(device_dbref, Single.Parse(unit_ia));
+                        @global.facp.Aux.UpdateDeviceIqCurrent(device_dbref, ParseSingle(unit_iq));
+                        @global.facp.Aux.UpdateDeviceIaCurrent(device_dbref, ParseSingle(unit_ia));
                     }
                     else
                     {
                         @global.facp.Onboard.UpdateDeviceQuantity(device_dbref, UInt16.Parse(unit_qty));
-                        @global.facp.Onboard.UpdateDeviceIqCurrent(device_dbref, Single.Parse(unit_iq));
-                        @global.facp.Onboard.UpdateDeviceIaCurrent(device_dbref, Single.Parse(unit_ia));
+                        @global.facp.Onboard.UpdateDeviceIqCurrent(device_dbref, ParseSingle(unit_iq));
+                        @global.facp.Onboard.UpdateDeviceIaCurrent(device_dbref, ParseSingle(unit_ia));
                     }
                 }
                 catch { import_ok = false; }
@@ -470,56 +494,63 @@ namespace talverio.io
             @global.SysIOSnd2AsAux = false;
             string ats_app_version = "";
 
-            // This pass consumes the reader up to the "file" element, so the main loop only sees
-            // elements that come after it. In a file without a version, the loop reads nothing.
-            float file_version = ReadXMLFileVersion(tr);
-
-            // Stays TALVERIO unless a settings element sets it, so devices read before settings use DX
-            // references.
-            string source = "TALVERIO";
-            byte current_loop_no = 0;
-
             bool openEventStatus = true;
 
-            // Elements are handled in document order. Loop and device elements depend on settings
-            // having set up the panel first. A false result from any handler stops reading, and
-            // the rest of the file is ignored.
-            while (openEventStatus && tr.Read())
+            // The file is closed whatever a handler throws.
+            try
             {
-                if (tr.NodeType == XmlNodeType.Element)
+                // This pass consumes the reader up to the "file" element, so the main loop only
+                // sees elements that come after it. In a file without a file element, the loop
+                // reads nothing.
+                float file_version = ReadXMLFileVersion(tr);
+
+                // Stays TALVERIO unless a settings element sets it, so devices read before settings
+                // use DX references.
+                string source = "TALVERIO";
+                byte current_loop_no = 0;
+
+                // Elements are handled in document order. Loop and device elements depend on
+                // settings having set up the panel first. A false result from any handler stops
+                // reading, and the rest of the file is ignored.
+                while (openEventStatus && tr.Read())
                 {
-                    switch (tr.Name)
+                    if (tr.NodeType == XmlNodeType.Element)
                     {
-                        case "Application":
-                            openEventStatus = ReadXMLApplicationVersion(tr, out ats_app_version);
-                            break;
+                        switch (tr.Name)
+                        {
+                            case "Application":
+                                openEventStatus = ReadXMLApplicationVersion(tr, out ats_app_version);
+                                break;
 
-                        case "settings":
-                            openEventStatus = ReadXMLFileSettings(sender, tr, out source, file_version, ats_app_version, filename);
-                            break;
+                            case "settings":
+                                openEventStatus = ReadXMLFileSettings(sender, tr, out source, file_version, ats_app_version, filename);
+                                break;
 
-                        case "loop":
-                            openEventStatus = ReadXMLFileLoopSettings(tr, out current_loop_no);
-                            break;
+                            case "loop":
+                                openEventStatus = ReadXMLFileLoopSettings(tr, out current_loop_no);
+                                break;
 
-                        case "device":
-                            openEventStatus = ReadXMLFileDevice(tr, source, current_loop_no);
-                            break;
+                            case "device":
+                                openEventStatus = ReadXMLFileDevice(tr, source, current_loop_no);
+                                break;
 
-                        case "onboard":
-                        case "aux":
-                            openEventStatus = ReadXMLFileOtherSettings(tr);
-                            break;
+                            case "onboard":
+                            case "aux":
+                                openEventStatus = ReadXMLFileOtherSettings(tr);
+                                break;
 
-                        case "odevice":
-                        case "adevice":
-                            openEventStatus = ReadXMLFileOtherDeviceSettings(tr);
-                            break;
+                            case "odevice":
+                            case "adevice":
+                                openEventStatus = ReadXMLFileOtherDeviceSettings(tr);
+                                break;
+                        }
                     }
                 }
             }
-
-            tr.Close();
+            finally
+            {
+                tr.Close();
+            }
             return openEventStatus;    
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using System.Xml;
 using talverio.ui;
@@ -22,13 +23,13 @@ namespace talverio.io
 				tw.WriteAttributeString(@"fitted", lp.Fitted.ToString());
 				tw.WriteAttributeString(@"risol", lp.RelayIsolator.Quantity.ToString());
 				tw.WriteAttributeString(@"fisol", lp.FETIsolator.Quantity.ToString());
-				tw.WriteAttributeString(@"cable", lp.Cable.CrossSectionalArea.ToString());
+				tw.WriteAttributeString(@"cable", lp.Cable.CrossSectionalArea.ToString(CultureInfo.InvariantCulture));
 				// Kse is stored under the name "dist"; a reader has to use the same attribute
 				// name.
-				tw.WriteAttributeString(@"dist", lp.Kse.ToString());
+				tw.WriteAttributeString(@"dist", lp.Kse.ToString(CultureInfo.InvariantCulture));
 				tw.WriteAttributeString(@"loopsplitter", lp.LoopSplitter.Quantity.ToString());
 				tw.WriteAttributeString(@"remoteLED", lp.RemoteLED.Quantity.ToString());
-				tw.WriteAttributeString(@"remoteLEDCrt", lp.RemoteLED.Current.ToString());
+				tw.WriteAttributeString(@"remoteLEDCrt", lp.RemoteLED.Current.ToString(CultureInfo.InvariantCulture));
 
 				foreach(talverio.logic.TDevice device in lp)
 				{
@@ -54,8 +55,8 @@ namespace talverio.io
 					tw.WriteStartElement(@"odevice");
 					tw.WriteAttributeString(@"dbref", device.DeviceID.ToString());
 					tw.WriteAttributeString(@"qty", device.Quantity.ToString());
-					tw.WriteAttributeString(@"iq", device.Iqsingle.ToString());
-					tw.WriteAttributeString(@"ia", device.Iasingle.ToString());
+					tw.WriteAttributeString(@"iq", device.Iqsingle.ToString(CultureInfo.InvariantCulture));
+					tw.WriteAttributeString(@"ia", device.Iasingle.ToString(CultureInfo.InvariantCulture));
 					tw.WriteEndElement();
 				}
 			}
@@ -73,8 +74,8 @@ namespace talverio.io
 					tw.WriteStartElement(@"adevice");
 					tw.WriteAttributeString(@"dbref", device.DeviceID.ToString());
 					tw.WriteAttributeString(@"qty", device.Quantity.ToString());
-					tw.WriteAttributeString(@"iq", device.Iqsingle.ToString());
-					tw.WriteAttributeString(@"ia", device.Iasingle.ToString());
+					tw.WriteAttributeString(@"iq", device.Iqsingle.ToString(CultureInfo.InvariantCulture));
+					tw.WriteAttributeString(@"ia", device.Iasingle.ToString(CultureInfo.InvariantCulture));
 					tw.WriteEndElement();
 				}
 			}
@@ -87,67 +88,74 @@ namespace talverio.io
           
 			XmlTextWriter tw;
 			tw = new XmlTextWriter(filename, null);
-			tw.Formatting = Formatting.Indented;
+			try
+			{
+				tw.Formatting = Formatting.Indented;
 			
-			tw.WriteStartDocument();
-			tw.WriteStartElement(@"talverio");
+				tw.WriteStartDocument();
+				tw.WriteStartElement(@"talverio");
 			
-			// -> Add file version.
-			tw.WriteStartElement(@"file");
-			// A panel type other than "1", "2" or "3" gives a file element without a version
-			// attribute.
-			if (panel_type == "1") {
-				tw.WriteAttributeString(@"version", ZX_CONFIG_FILE_VERSION.ToString());
-			} else if (panel_type == "2") {
-				tw.WriteAttributeString(@"version", DX_CONFIG_FILE_VERSION.ToString());
-			} else if (panel_type == "3") {
-				tw.WriteAttributeString(@"version", DXC_CONFIG_FILE_VERSION.ToString());
+				// -> Add file version.
+				tw.WriteStartElement(@"file");
+				// A panel type other than "1", "2" or "3" gives a file element without a version
+				// attribute.
+				if (panel_type == "1") {
+					tw.WriteAttributeString(@"version", ZX_CONFIG_FILE_VERSION.ToString(CultureInfo.InvariantCulture));
+				} else if (panel_type == "2") {
+					tw.WriteAttributeString(@"version", DX_CONFIG_FILE_VERSION.ToString(CultureInfo.InvariantCulture));
+				} else if (panel_type == "3") {
+					tw.WriteAttributeString(@"version", DXC_CONFIG_FILE_VERSION.ToString(CultureInfo.InvariantCulture));
+				}
+				tw.WriteEndElement();
+
+				// -> Add Application Information.
+				tw.WriteStartElement(@"Application");
+	            // Records the executing assembly version so a saved file shows which build wrote it.
+	            tw.WriteAttributeString(@"version", Assembly.GetExecutingAssembly().GetName().Version.ToString());
+				tw.WriteEndElement();
+
+				// -> Panel element.
+				tw.WriteStartElement(@"panel");
+			
+				// -> General.
+				tw.WriteStartElement(@"general");
+			
+				// -> Settings.
+				tw.WriteStartElement(@"settings");
+				tw.WriteAttributeString(@"source", "TALVERIO");
+				tw.WriteAttributeString(@"pbpcs", sender.frmWizard.Panel[@"Panel BPCS"].ToString());
+				tw.WriteAttributeString(@"lbpcs", sender.frmWizard.LoopCard[@"Card BPCS"].ToString());
+				tw.WriteAttributeString(@"timeq", sender.ctlSummary.TimeInQuiescent);
+				tw.WriteAttributeString(@"timea", sender.ctlSummary.TimeInAlarm);
+				// Only DXC panels (type "3") write ExtPsuFitted.
+				if (panel_type == "3") { // DXC.
+					tw.WriteAttributeString(@"ExtPsuFitted", global.IsExtPsuFitted.ToString());
+				}
+				tw.WriteAttributeString(@"OperatingMode", global.operating_mode.ToString());
+
+				// -> End settings.
+				tw.WriteEndElement();
+			
+				WriteXMLFileLoopSettings(tw);
+				WriteXMLFileOnboardSettings(tw);
+				WriteXMLFileAuxSettings(tw);
+				// These three closes end panel, then talverio, then file, in that order.
+				tw.WriteEndElement();
+
+				tw.WriteEndElement();
+
+				// -> Close files.
+				tw.WriteEndElement();
+				tw.WriteEndDocument();
+			
+				// Flush comes before Close so that buffered output reaches the file.
+				tw.Flush();
 			}
-			tw.WriteEndElement();
-
-			// -> Add Application Information.
-			tw.WriteStartElement(@"Application");
-            // Records the executing assembly version so a saved file shows which build wrote it.
-            tw.WriteAttributeString(@"version", Assembly.GetExecutingAssembly().GetName().Version.ToString());
-			tw.WriteEndElement();
-
-			// -> Panel element.
-			tw.WriteStartElement(@"panel");
-			
-			// -> General.
-			tw.WriteStartElement(@"general");
-			
-			// -> Settings.
-			tw.WriteStartElement(@"settings");
-			tw.WriteAttributeString(@"source", "TALVERIO");
-			tw.WriteAttributeString(@"pbpcs", sender.frmWizard.Panel[@"Panel BPCS"].ToString());
-			tw.WriteAttributeString(@"lbpcs", sender.frmWizard.LoopCard[@"Card BPCS"].ToString());
-			tw.WriteAttributeString(@"timeq", sender.ctlSummary.TimeInQuiescent);
-			tw.WriteAttributeString(@"timea", sender.ctlSummary.TimeInAlarm);
-			// Only DXC panels (type "3") write ExtPsuFitted.
-			if (panel_type == "3") { // DXC.
-				tw.WriteAttributeString(@"ExtPsuFitted", global.IsExtPsuFitted.ToString());
+			finally
+			{
+				// The file is closed whatever the writing throws.
+				tw.Close();
 			}
-			tw.WriteAttributeString(@"OperatingMode", global.operating_mode.ToString());
-
-			// -> End settings.
-			tw.WriteEndElement();
-			
-			WriteXMLFileLoopSettings(tw);
-			WriteXMLFileOnboardSettings(tw);
-			WriteXMLFileAuxSettings(tw);
-			// These three closes end panel, then talverio, then file, in that order.
-			tw.WriteEndElement();
-
-			tw.WriteEndElement();
-
-			// -> Close files.
-			tw.WriteEndElement();
-			tw.WriteEndDocument();
-			
-			// Flush comes before Close so that buffered output reaches the file.
-			tw.Flush();
-			tw.Close();
 		}
 
 	} // Class Export.

@@ -312,12 +312,16 @@ namespace talverio.logic
 		}
 		
 		/// <summary>
-		/// Only the list is emptied; the running totals, including TotalDeviceQuantity and the
-		/// sensor and module counts, keep their previous values.
+		/// Empties the list and its running totals, including TotalDeviceQuantity and the sensor
+		/// and module counts.
 		/// </summary>
 		public void Clear()
 		{
 			device_list.Clear();
+			total_num_devices = 0;
+			total_num_addr_devices = 0;
+			uiTotal_NumSensors = 0;
+			uiTotal_NumModules = 0;
 		}
 
 		public int Count

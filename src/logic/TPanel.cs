@@ -350,8 +350,7 @@ namespace talverio.logic
 			get
 			{
 				string ret_value = "";
-				// Reads the type of the global panel, not this instance's type field.
-				switch (global.facp.Type)
+				switch (type)
 				{
 					case(TPanelType.type_ZX):
 						ret_value = "ZX";

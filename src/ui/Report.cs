@@ -116,7 +116,8 @@ namespace talverio.ui
 
 				TextLine	line	= (TextLine)report[ line_no ] ;		
 				
-				format.LineAlignment	= line.align ;
+				// The text is placed by its top-left point, so it is never shifted vertically.
+				format.LineAlignment	= StringAlignment.Near ;
 
 				// Lines with new_line false keep the previous ypos and are drawn on the same
 				// baseline as the line before. Value columns padded with spaces, such as the total
@@ -133,6 +134,11 @@ namespace talverio.ui
 					++line_no ;
 				}
 			}
+
+			// A page break right after a page that ended on the margin has nothing left to end.
+			if ( !more_pages && line_no < report.Count && report[ line_no ] == null )
+				++line_no ;
+			format.Dispose() ;
 
 			// More pages remain whenever entries are left, whether this page ended on a page break
 			// or on the margin.
@@ -360,7 +366,7 @@ namespace talverio.ui
 			report.Add( blank_line ) ;
 			report.Add( new TextLine(	ML.Tr("Note:")																			, ref courier10b, StringAlignment.Near , true ) );
 			// The 0.9 here has to match the warning threshold in GetResult. It prints as 10%.
-			string s = ML.Tr("A result of warning means that the current taken is within") + " " + ( 1 - 0.9f ) * 100 + "%"+ML.Tr("of the rated maximum")+".";
+			string s = ML.Tr("A result of warning means that the current taken is within") + " " + ( 1 - 0.9f ) * 100 + "% "+ML.Tr("of the rated maximum")+".";
 			SplitLines(s, 80);
 
 			report.Add( blank_line ) ;
@@ -578,15 +584,14 @@ namespace talverio.ui
 			pages_printed		= 0 ;
 			line_no				= 0 ;
 	
-			// Any exception from printing is discarded here, so the caller gets no indication of
-			// failure.
+			// A failure to print is shown to the user.
 			try
 			{
 				document.Print() ;
 			}
-			catch
+			catch ( Exception ex )
 			{
-				// just ignore
+				MessageBox.Show( ML.Tr("The report could not be printed.") + "\n" + ex.Message, ML.Tr("ERROR"), MessageBoxButtons.OK, MessageBoxIcon.Error ) ;
 			}
 		}
 

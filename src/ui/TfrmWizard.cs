@@ -229,6 +229,7 @@ namespace talverio.ui
 			// init mode
 			if( preset_to_expert )
 			{
+				rbtExpert.Checked = true;
 				gbxMode.Visible = false;
 				gbxPanel.Top = gbxMode.Top;
 				butCancel.Top = gbxPanel.Bottom + 6;
