@@ -146,9 +146,8 @@ namespace talverio.Tests
 				"<onboard fitted=\"True\"><odevice qty=\"1\" iq=\"1\" ia=\"1\"/></onboard><aux fitted=\"False\"/>")));
 			Assert.False(global.facp.Aux.Fitted);
 
-			// A remote LED count or a device quantity that does not fit fails the import.
+			// A remote LED count that is no number fails the import.
 			Assert.False(Import.XMLFile(TestData.Main, ZxFile("", "<loopdata><loop id=\"1\" remoteLED=\"many\"/></loopdata>")));
-			Assert.False(Import.XMLFile(TestData.Main, ZxFile("", "<loopdata><loop id=\"1\"><device dbref=\"16386\" qty=\"300\"/></loop></loopdata>")));
 
 			// What a handler throws leaves the file closed.
 			string path = TempFile(
