@@ -24,15 +24,16 @@ namespace talverio.io
             float file_version = 0;
 
             // Reading stops at the first "file" element. A missing or unparsable version leaves 0,
-            // which the compatibility checks treat as "no version". Files are written with a
-            // point; older ones carry the decimal separator of the culture that saved them.
+            // which the compatibility checks treat as "no version".
             while (tr.Read())
             {
                 if ((tr.NodeType == XmlNodeType.Element) && (tr.Name == "file"))
                 {
-                    string version = tr.GetAttribute("version");
-                    if (!Single.TryParse(version, NumberStyles.Float, CultureInfo.InvariantCulture, out file_version))
-                        Single.TryParse(version, NumberStyles.Float, CultureInfo.CurrentCulture, out file_version);
+                    try
+                    {
+                        file_version = ParseSingle(tr.GetAttribute("version"));
+                    }
+                    catch { }
                     break;
                 }
             }
