@@ -95,7 +95,7 @@ namespace talverio.ui
 		{
 			float		left_margin		= e.MarginBounds.Left ;
 			float		right_margin	= e.MarginBounds.Right ;
-			float		top_margin		= e.MarginBounds.Bottom ;
+			float		bottom_margin	= e.MarginBounds.Bottom ;
 			float		ypos			= e.MarginBounds.Top;
 			bool		more_pages		= false ;
 			StringFormat format = new StringFormat() ;
@@ -103,7 +103,7 @@ namespace talverio.ui
 			// Each pass lays out one page, starting at line_no where the previous page stopped, so
 			// line_no must be reset to 0 before a new print job. The loop ends when the entries
 			// run out, the lower margin is passed, or a page break is hit.
-			while ( line_no < report.Count && ypos < top_margin && !more_pages )
+			while ( line_no < report.Count && ypos < bottom_margin && !more_pages )
 			{
 				// A null entry is the page_break sentinel. It ends this page and is consumed, so
 				// the next page starts with the entry after it.
@@ -128,7 +128,7 @@ namespace talverio.ui
 				// A line that would cross the margin is not drawn and line_no stays put, so it
 				// comes first on the next page. ypos has already moved past the bound, so the loop
 				// then stops.
-				if ( ypos <= top_margin )
+				if ( ypos <= bottom_margin )
 				{
 					DrawString( e, left_margin, right_margin, ypos, line, format ) ;
 					++line_no ;
