@@ -68,9 +68,8 @@ namespace talverio.logic
 			}
 			else
 			{
-				// A zero core resistance skips the division and returns the same 2000 m ceiling as
-				// the cap.
-				the_result = 2000;
+				// A zero core resistance skips the division and returns the same ceiling as the cap.
+				the_result = (UInt16)MAX_CABLE_LENGTH;
 			}
 			return the_result;
 		}

@@ -514,9 +514,9 @@ namespace talverio.logic
 
 				// Pass below 90% of Imax, warning from 90% to 100%, fail above 100%.
 				float ires= Ia / Spec.Imax;
-				if(ires <= 1)
+				if(ires <= TPanel.FAIL_CONDITION)
 				{
-					if(ires < 0.9f)
+					if(ires < TPanel.WARNING_CONDITION)
 						iRetVal = TCondition.pass;
 					else
 						iRetVal = TCondition.warning;

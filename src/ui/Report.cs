@@ -297,9 +297,9 @@ namespace talverio.ui
 			// For example, 450 mA on a 500 mA rating gives 0.9, a warning. With a zero rating the
 			// float division gives infinity or NaN, and both fall through to "Fail".
 			float ratio = current / rating ;
-			if ( ratio <= 1 )
+			if ( ratio <= TPanel.FAIL_CONDITION )
 			{
-				if ( ratio < 0.9f )
+				if ( ratio < TPanel.WARNING_CONDITION )
 					result = "Pass" ;
 				else
 					result = "Warning" ;
@@ -365,8 +365,8 @@ namespace talverio.ui
 
 			report.Add( blank_line ) ;
 			report.Add( new TextLine(	ML.Tr("Note:")																			, ref courier10b, StringAlignment.Near , true ) );
-			// The 0.9 here has to match the warning threshold in GetResult. It prints as 10%.
-			string s = ML.Tr("A result of warning means that the current taken is within") + " " + ( 1 - 0.9f ) * 100 + "% "+ML.Tr("of the rated maximum")+".";
+			// The margin between the warning and fail thresholds that GetResult uses prints as 10%.
+			string s = ML.Tr("A result of warning means that the current taken is within") + " " + ( TPanel.FAIL_CONDITION - TPanel.WARNING_CONDITION ) * 100 + "% "+ML.Tr("of the rated maximum")+".";
 			SplitLines(s, 80);
 
 			report.Add( blank_line ) ;
