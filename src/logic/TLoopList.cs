@@ -142,7 +142,7 @@ namespace talverio.logic
 			get
 			{
 				// Percentage of the booster current limit; a limit of zero gives infinity or NaN.
-				return((float)((IMax / booster.CurrentLimit)*100.0F));
+				return((IMax / booster.CurrentLimit)*100.0F);
 			}
 		}
 

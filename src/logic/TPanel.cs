@@ -185,7 +185,7 @@ namespace talverio.logic
 		{
 			get
 			{
-				return((float)((MaxI/ilimit)*100.0F));
+				return((MaxI/ilimit)*100.0F);
 			}
 		}
 
@@ -197,7 +197,7 @@ namespace talverio.logic
 		{
 			get
 			{
-				return((float)((IbA/ilimit)*100.0F));
+				return((IbA/ilimit)*100.0F);
 			}
 		}
 
@@ -205,7 +205,7 @@ namespace talverio.logic
 		{
 			get
 			{
-				return((float)((IbQ/ilimit)*100.0F));
+				return((IbQ/ilimit)*100.0F);
 			}
 		}
 
@@ -230,7 +230,7 @@ namespace talverio.logic
 				}
 				else
 				{
-					return (float)loops.BoosterILimit;
+					return loops.BoosterILimit;
 				}
 			}
 		}
@@ -241,7 +241,7 @@ namespace talverio.logic
 			{
 				if (HasBoostCurrentLimit)
 				{
-					return((float)((loops.IMax / IBoostLimit)*100.0F));
+					return((loops.IMax / IBoostLimit)*100.0F);
 				}
 				else
 				{
@@ -282,12 +282,12 @@ namespace talverio.logic
 		{
 			// Capacity in Ah is (standby mA/1000 x hours + alarm mA/1000 x minutes/60) x 1.25;
 			// e.g. 200 mA for 24 h and 500 mA for 30 min gives 1.25 x (4.8 + 0.25) = 6.31.
-			float battery_capacity=BFPSA_SAFETY_FACTOR*(((float)Ibq/(float)1000.0) * (float)tq_hours  + ((float) Iba/ (float)1000.0) * ((float)ta_mins / (float)60.0));
+			float battery_capacity=BFPSA_SAFETY_FACTOR*((Ibq/1000.0F) * tq_hours  + (Iba/ 1000.0F) * (ta_mins / 60.0F));
 			
 			/////////////////////////////////////////////////
 			// additional safety factor added on 13/03/2006 
 			/////////////////////////////////////////////////
-			battery_capacity = (float)(battery_capacity + 0.05F);
+			battery_capacity = battery_capacity + 0.05F;
 
 			battery_capacity = (float) Math.Round(battery_capacity, 1);
 			return battery_capacity;

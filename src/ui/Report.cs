@@ -207,12 +207,12 @@ namespace talverio.ui
 			// above.
 			report.Add( new TextLine(	@global.facp.Ibq.ToString("F2").PadLeft(42) + " " + ML.Tr("mA").PadRight(16) + @global.facp.Iba.ToString("F2").PadLeft(8) + " " + ML.Tr("mA")											                , ref courier10, StringAlignment.Near , false ) ) ;
 			report.Add( blank_line ) ;
-			report.Add( new TextLine(	ML.Tr("Time in normal operation").PadRight(25) + "= " + ( ((byte) @global.facp.BatteryQTimeInHours)).ToString().PadRight(4) + " (" +  ML.Tr("hours") + ")"		                                                                ,  ref courier10, StringAlignment.Near , true ) ); 
+			report.Add( new TextLine(	ML.Tr("Time in normal operation").PadRight(25) + "= " + @global.facp.BatteryQTimeInHours.ToString().PadRight(4) + " (" +  ML.Tr("hours") + ")"		                                                                ,  ref courier10, StringAlignment.Near , true ) ); 
 			report.Add( new TextLine(	ML.Tr("Time in alarm").PadRight(25)            + "= " + t.ToString().PadRight(4)                    + " (" +  ML.Tr("hours") + ")"		                                                                ,  ref courier10, StringAlignment.Near , true ) );
 			// This shows the capacity formula (Iq * Tq + Ia * Ta) * 1.25, with currents in amps
 			// and times in hours. For example, 100 mA for 24 h and 500 mA for 0.5 h gives (2.4 +
 			// 0.25) * 1.25 = 3.3125 Ah.
-			report.Add( new TextLine(	(ML.Tr("Minimum battery capacity")).PadRight(25) + "= (" + q.ToString("F5") + " * " + ( ((byte)@global.facp.BatteryQTimeInHours).ToString() ) + " + " + a.ToString("F5") + " * " + t.ToString() + ") * 1.25"	, ref courier10, StringAlignment.Near , true ) );
+			report.Add( new TextLine(	(ML.Tr("Minimum battery capacity")).PadRight(25) + "= (" + q.ToString("F5") + " * " + @global.facp.BatteryQTimeInHours.ToString() + " + " + a.ToString("F5") + " * " + t.ToString() + ") * 1.25"	, ref courier10, StringAlignment.Near , true ) );
 			report.Add( new TextLine(	"=".PadLeft(26)																																				                                                    , ref courier10, StringAlignment.Near , true ) );
 			report.Add( new TextLine(	"".PadLeft(27) + @global.facp.MinimumBatteryCapacity() + " " + ML.Tr("Ah")																								                , ref courier10b, StringAlignment.Near , false ) );
 
