@@ -14,23 +14,17 @@ namespace talverio
 		{
 			public static string GetApplicationConstants()
 			{
-				string query;
-				query = "SELECT * FROM [talverio_constant]";
-				return query;
+				return "SELECT * FROM [talverio_constant]";
 			}
 
 			public static string GetLanguageText()
 			{
-				string query;
-				query = "SELECT * FROM [talverio_language]";
-				return query;
+				return "SELECT * FROM [talverio_language]";
 			}
 
 			public static string GetDeviceListLanguageText()
 			{
-				string query;
-				query = "SELECT * FROM [TALVERIO_Devices]";
-				return query;
+				return "SELECT * FROM [TALVERIO_Devices]";
 			}
 
 			public static string GetDeviceList(int protocol, global.TOperatingMode mode)
@@ -54,23 +48,17 @@ namespace talverio
 
 			public static string GetPanelCardList(string panel_bpcs)
 			{
-				string query;
-				query = "SELECT * FROM [spec_panel_card] WHERE " +
-						"  [Panel BPCS]='" + EscapeQuotes(panel_bpcs) + "' " +
-						"ORDER BY Name";
-				return query;
+				return "SELECT * FROM [spec_panel_card] WHERE " +
+					   "  [Panel BPCS]='" + EscapeQuotes(panel_bpcs) + "' " +
+					   "ORDER BY Name";
 			}
 
 			public static string GetLoopBoosterEfficiency(string booster_bpcs, float vss)
 			{
-				string query;
-
-				query = "SELECT * FROM [spec_booster] WHERE " +
-						"  [Booster BPCS]='" + EscapeQuotes(booster_bpcs) + "' " +
-						"AND [Vs]=" + vss.ToString().Replace(',', '.') +
-						" ORDER BY I";
-
-				return query;
+				return "SELECT * FROM [spec_booster] WHERE " +
+					   "  [Booster BPCS]='" + EscapeQuotes(booster_bpcs) + "' " +
+					   "AND [Vs]=" + vss.ToString().Replace(',', '.') +
+					   " ORDER BY I";
 			}
 
 			public static string GetOEMPanel()
@@ -81,12 +69,10 @@ namespace talverio
 
 			public static string GetOemPanelLoopCardList(string panel_bpcs_no)
 			{
-				string query;
-				query = "SELECT *" +
-						"FROM [spec_oem] " +
-						"WHERE [Panel BPCS]='" + EscapeQuotes(panel_bpcs_no) + "' " +
-						"ORDER BY [Name]";
-				return query;
+				return "SELECT *" +
+					   "FROM [spec_oem] " +
+					   "WHERE [Panel BPCS]='" + EscapeQuotes(panel_bpcs_no) + "' " +
+					   "ORDER BY [Name]";
 			}
 
 			public static string GetCableList()
@@ -307,8 +293,7 @@ namespace talverio
 
 			// Delete any local database left over from a previous version
 			string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-			string folderName = "";
-			folderName = "\\Honeywell\\Loop and Battery Calculator";
+			string folderName = "\\Honeywell\\Loop and Battery Calculator";
 			string[] strDir = Directory.Exists(folder) ? Directory.GetDirectories(folder, "*", SearchOption.TopDirectoryOnly) : new string[0];
 			string[] allfiles = new string[0];
 
@@ -506,8 +491,7 @@ namespace talverio
 		public static DataRowView
 		FindDeviceInfo(string search_col, string dbref)
 		{
-			DataRowView drv;
-			drv = null;
+			DataRowView drv = null;
 			DataView tmp = new DataView(tblLpDevice);
 			// The filter is built by concatenation, so dbref must be a valid filter literal, such
 			// as a number. The method returns null unless exactly one row matches.
@@ -584,15 +568,15 @@ namespace talverio
 		///</summary>
 		public static bool GetClass(ref string strClass, uint DxDBRef)
 		{
-			TPanelType snt;
+			TPanelType panel_type;
 			byte classtype;
 			uint atTypeID;
 			uint realDxDBRef = DxDBRef;
 
-			snt = global.facp.Type;
+			panel_type = global.facp.Type;
 
 			//Scrambled DXDBRef has lost the class info
-			if (snt == TPanelType.type_ZX)
+			if (panel_type == TPanelType.type_ZX)
 			{
 				DataRowView drvDev = db.FindDeviceInfo("[DXDBRef]", System.Convert.ToString(DxDBRef));
 				if (drvDev != null)
@@ -615,7 +599,7 @@ namespace talverio
 			// false.
 			if (db.dvBaseTypeVsClass.Count == 1)
 			{
-				switch (snt)
+				switch (panel_type)
 				{
 					case TPanelType.type_ZX:
 						strClass = (string)db.dvBaseTypeVsClass[0]["Zx Class"];
