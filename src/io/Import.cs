@@ -454,7 +454,7 @@ namespace talverio.io
                     // fails the import through the catch.
                     if (tr.Name == "adevice")
                     {
-                        odevice = @global.facp.Aux.GetDevice(UInt32.Parse(unit_dbref));
+                        odevice = @global.facp.Aux.GetDevice(device_dbref);
                         if (odevice.IsQtyConfig)
                         {
                         @global.SysIOSnd2AsAux = true;
