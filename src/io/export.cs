@@ -139,7 +139,7 @@ namespace talverio.io
 				WriteXMLFileLoopSettings(tw);
 				WriteXMLFileOnboardSettings(tw);
 				WriteXMLFileAuxSettings(tw);
-				// These three closes end panel, then talverio, then file, in that order.
+				// These three closes end general, then panel, then talverio, in that order.
 				tw.WriteEndElement();
 
 				tw.WriteEndElement();

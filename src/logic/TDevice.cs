@@ -4,7 +4,7 @@ namespace talverio.logic
 {
 	public class TDevice
 	{
-		// quantavives data
+		// quantitative data
 		private uint device_id;
 		private ushort qty;
 		private ushort qty_in_alarm;

@@ -231,7 +231,7 @@ namespace talverio.logic
 			// to 1.0.
 			kse = 0.75f;
 
-			// Loop cable defaults to 1.5 mm², 0.0121 ohm per metre, 400 metres.
+			// Loop cable defaults to 1.5 mm², 0.0121 ohm per metre at 20C and 0.4% per degree.
 			Cable = new TCable(1.5f, 0.0121f, 400 / 1000.0f);
 			FETIsolator = new TIsolator(0, 0, 0);
 			RelayIsolator = new TIsolator(0, 0, 0);
